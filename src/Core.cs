@@ -1,5 +1,4 @@
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Injection;
 using Il2CppScheduleOne.UI.MainMenu;
 using Il2CppTMPro;
 using MelonLoader;
@@ -15,6 +14,8 @@ using Application = UnityEngine.Application;
 using Button = UnityEngine.UI.Button;
 using Color = UnityEngine.Color;
 using Vector2 = UnityEngine.Vector2;
+
+[assembly: MelonInfo(typeof(VeldaNex.ModManager.Core), "VeldaNex's Mod Manager", "1.0.0", "VeldaNex")]
 
 namespace VeldaNex.ModManager
 {
