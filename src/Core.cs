@@ -66,6 +66,7 @@ namespace VeldaNex.ModManager
 
             if (originalBankCredits == null)
             {
+                originalCredits.gameObject.SetActive(false);
                 MelonLogger.Warning("Credits object not found!");
                 return;
             }

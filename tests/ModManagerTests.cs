@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -69,6 +70,15 @@ public class ModManagerTests : IDisposable
             """, menu);
         Assert.Contains("      OpenModsFolderButton active\n", menu);
         Assert.Contains("      RestartGameButton active\n", menu);
+
+        // A menu without the Credits button gets nothing, and its Credits screen stays switched off.
+        var mainMenu = new GameObject("MainMenu");
+        var credits = new GameObject("Credits");
+        credits.transform.SetParent(mainMenu.transform);
+        credits.SetActive(false);
+        new VeldaNex.ModManager.Core().OnSceneWasLoaded(1, "Menu");
+        Assert.False(credits.activeSelf);
+        Assert.Equal(1, mainMenu.transform.childCount);
     }
 
     [Fact]
