@@ -212,12 +212,12 @@ namespace VeldaNex.ModManager
         {
             // The Mods folder sits next to the UserData directory. It is created if missing, so
             // Explorer always has a folder to open.
-            string modsPath = System.IO.Path.Combine(MelonEnvironment.UserDataDirectory, "..", "Mods");
+            string modsPath = Path.Combine(MelonEnvironment.UserDataDirectory, "..", "Mods");
 
             if (!Directory.Exists(modsPath))
                 Directory.CreateDirectory(modsPath);
 
-            System.Diagnostics.Process.Start("explorer.exe", modsPath);
+            Process.Start("explorer.exe", modsPath);
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace VeldaNex.ModManager
         {
             // This resolves to the same Mods folder that OpenModsFolder opens. The path is made
             // absolute so it compares equal to the assembly locations in the set below.
-            string modsPath = Path.GetFullPath(System.IO.Path.Combine(MelonEnvironment.UserDataDirectory, "..", "Mods"));
+            string modsPath = Path.GetFullPath(Path.Combine(MelonEnvironment.UserDataDirectory, "..", "Mods"));
 
             // Paths of the mods loaded in this session. The disabled-file scan below uses these to
             // avoid listing a mod twice.
