@@ -196,8 +196,8 @@ namespace VeldaNex.ModManager
 
             // The two 250-wide buttons are placed at x = -130 and x = +130. That leaves a 10-unit
             // gap between them inside the 520-wide container.
-            var openFolderButton = CreateButton(buttonContainer.transform, "Open Mods Folder", -130f, (UnityEngine.Events.UnityAction)(Action)OpenModsFolder);
-            var restartButton = CreateButton(buttonContainer.transform, "Restart Game", 130f, (UnityEngine.Events.UnityAction)(Action)RestartGame);
+            CreateButton(buttonContainer.transform, "Open Mods Folder", -130f, (UnityEngine.Events.UnityAction)(Action)OpenModsFolder);
+            CreateButton(buttonContainer.transform, "Restart Game", 130f, (UnityEngine.Events.UnityAction)(Action)RestartGame);
 
             // This is reparented without worldPositionStays set to false, so the container keeps
             // its world position while leaving the background. Its size is therefore not tied to
