@@ -317,8 +317,8 @@ namespace VeldaNex.ModManager
             }
 
             RectTransform viewportRect = viewportObj.GetComponent<RectTransform>();
-            viewportRect.anchorMin = new Vector2(0f, 0f);
-            viewportRect.anchorMax = new Vector2(1f, 1f);
+            viewportRect.anchorMin = Vector2.zero;
+            viewportRect.anchorMax = Vector2.one;
             viewportRect.offsetMin = Vector2.zero;
             viewportRect.offsetMax = Vector2.zero;
 
@@ -346,10 +346,10 @@ namespace VeldaNex.ModManager
             content.transform.SetParent(viewportObj.transform, false);
             RectTransform contentRect = content.GetComponent<RectTransform>();
             contentRect.anchorMin = new Vector2(0f, 1f);
-            contentRect.anchorMax = new Vector2(1f, 1f);
+            contentRect.anchorMax = Vector2.one;
             contentRect.pivot = new Vector2(0.5f, 1f);
             contentRect.anchoredPosition = Vector2.zero;
-            contentRect.sizeDelta = new Vector2(0f, 0f);
+            contentRect.sizeDelta = Vector2.zero;
 
             VerticalLayoutGroup layout = content.GetComponent<VerticalLayoutGroup>();
             if (layout == null)
